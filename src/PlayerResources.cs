@@ -1,4 +1,20 @@
 using UnityEngine;
+
+public readonly struct PlayerResourcesSnapshot
+{
+    public int Liquid { get; }
+    public int Gas { get; }
+    public int Structure { get; }
+    public int Plasma { get; }
+
+    public PlayerResourcesSnapshot(int liquid, int gas, int structure, int plasma)
+    {
+        Liquid = liquid;
+        Gas = gas;
+        Structure = structure;
+        Plasma = plasma;
+    }
+}
  
 /// <summary>
 /// Holds the four resource counts, each starting at 2 unless set in the inspector.

@@ -463,7 +463,7 @@ public class WorldPanel : MonoBehaviour
         Refresh();
     }
 
-    private static string GetResourceLabel(ResourceType resourceType)
+    internal static string GetResourceLabel(ResourceType resourceType)
     {
         switch (resourceType)
         {
