@@ -156,7 +156,7 @@ public static class Commands
             if (image.texture != null && IsVisible(image))
                 Console.WriteLine(image.gameObject.name + ": " + image.texture.name);
         }
-        foreach (Button button in roots.SelectMany(root => root.GetComponentsInChildren<Button>()).Where(IsVisible))
+        foreach (Button button in roots.SelectMany(root => root.GetComponentsInChildren<Button>()))
         {
             Console.WriteLine("[" + button.gameObject.name + "] " + Plain(button.GetComponentInChildren<TMP_Text>()?.text)
                 + (Engine.TakesClick(button) ? " — нажимается" : " — не нажимается"));

@@ -3,7 +3,6 @@
 // frame at a time with that frame's input, and sets serialized fields as a scene file would.
 // A frame is 1/60 s of unscaled time; nothing is drawn.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -16,7 +15,7 @@ namespace UnityEngine
     public static class Engine
     {
         internal static readonly List<GameObject> objects = new List<GameObject>();
-        internal static readonly SceneData keptScene = new SceneData { path = "DontDestroyOnLoad", buildIndex = -1, isLoaded = true };
+        internal static readonly SceneData keptScene = new SceneData { isLoaded = true };
         internal static SceneData activeScene;
         private static readonly List<Coroutine> coroutines = new List<Coroutine>();
         private static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
