@@ -213,7 +213,8 @@ public class WorldSelector : MonoBehaviour
     private void UpdateHover(UnityEngine.InputSystem.Mouse mouse)
     {
         Transform hoveredBody = null;
-        if (mouse != null && !isDragging
+        // isDragging outlives the drag until the next press, so only a held drag hides the hover.
+        if (mouse != null && !(isDragging && mouse.leftButton.isPressed)
             && (EventSystem.current == null || !EventSystem.current.IsPointerOverGameObject()))
         {
             Ray ray = GetComponent<Camera>().ScreenPointToRay(mouse.position.ReadValue());

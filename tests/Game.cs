@@ -43,7 +43,7 @@ internal static class Game
             Commands.Execute(line);
     });
 
-    private static string Run(Action action)
+    public static string Run(Action action)
     {
         var output = new StringWriter();
         TextWriter previous = Console.Out;

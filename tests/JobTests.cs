@@ -187,6 +187,10 @@ public class JobTests
         Vector3 orbited = Game.Find<Camera>().transform.position;
         Assert.True(orbited.x < -5f, "A drag to the right swings the camera around the embryo: " + orbited.x);
         Assert.Equal(45.3f, orbited.magnitude, 1);
+        // Once the drag is over, the pointer over a world plays its hover cue again.
+        Transform gas = SceneManagerRoots().Single(root => root.name == "Gas world").transform;
+        Vector2 overGas = Game.Find<Camera>().WorldToScreenPoint(gas.position);
+        Assert.Equal("♪ Gas (0.35)\n", Game.Run(() => Engine.Frame(overGas, false)));
         Game.Run("press Overview", "wait 8");
         Assert.StartsWith(GameplayPose, Game.Shown("Камера"));
         Assert.Null(Game.Shown("World name"));
