@@ -173,9 +173,7 @@ public class WorldSelector : MonoBehaviour
         {
             if (isCameraGesture)
             {
-                Camera cam = GetComponent<Camera>();
-                Vector2 mousePosition = mouse.position.ReadValue();
-                Ray ray = cam.ScreenPointToRay(mousePosition);
+                Ray ray = GetComponent<Camera>().ScreenPointToRay(mouse.position.ReadValue());
 
                 if (Physics.Raycast(ray, out RaycastHit hit))
                 {
