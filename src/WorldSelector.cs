@@ -269,8 +269,8 @@ public class WorldSelector : MonoBehaviour
         // Capture any pose that became active since the previous transition
         // began, so returning restores the current focus.
         targetCameraPosition = transform.position;
-        // Clearing velocity stops leftover easing from a previous move.
         targetCameraRotation = transform.rotation;
+        // Clearing velocity stops leftover easing from a previous move.
         cameraVelocity = Vector3.zero;
 
         if (resources != null)
